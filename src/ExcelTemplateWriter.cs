@@ -356,7 +356,7 @@ namespace ClassOperateExcel
                                     // comes from the bottom row and column of the line, so the
                                     // picture spans that range.
                                     HSSFClientAnchor anchor = new HSSFClientAnchor(nLeft1, nTop1, nLeft1 + nWidth1, nTop1 + nHeight1, nTcol - 1, nThrow - 1, nBcol - 1, nBrow - 1);  //前四个参数是坐标点,后四个参数是编辑和显示后的单元格位置
-                                    anchor.AnchorType = 2; //随单元格移动但不调整大小
+                                    anchor.AnchorType = AnchorType.MoveDontResize; //随单元格移动但不调整大小
                                     patriarch.CreatePicture(anchor, pictureIdx);
                                 }
 
@@ -784,7 +784,7 @@ namespace ClassOperateExcel
 
                                     CalImagePos(t, sheet, nThrow, nTcol, sText, ref nLeft1, ref nTop1, ref nWidth1, ref nHeight1);
                                     HSSFClientAnchor anchor = new HSSFClientAnchor(nLeft1, nTop1, nLeft1 + nWidth1, nTop1 + nHeight1, nTcol - 1, nThrow - 1, nBcol - 1, nBrow - 1);  //前四个参数是坐标点,后四个参数是编辑和显示后的单元格位置
-                                    anchor.AnchorType = 2; //随单元格移动但不调整大小
+                                    anchor.AnchorType = AnchorType.MoveDontResize; //随单元格移动但不调整大小
                                     patriarch.CreatePicture(anchor, pictureIdx);
 
                                     // The list names differ from their contents: imageTopRow holds
@@ -937,7 +937,7 @@ namespace ClassOperateExcel
 
                                             CalImagePos(toWb, toSheet, topCol, topRow, cPath, ref nLeft1, ref nTop1, ref nWidth1, ref nHeight1);
                                             HSSFClientAnchor toAnchor = new HSSFClientAnchor(nLeft1, nTop1, nLeft1 + nWidth1, nTop1 + nHeight1, topRow - 1, topCol - 1, bottomrow - 1, bottomCol - 1);  //前四个参数是坐标点,后四个参数是编辑和显示后的单元格位置
-                                            toAnchor.AnchorType = 2; //随单元格移动但不调整大小
+                                            toAnchor.AnchorType = AnchorType.MoveDontResize; //随单元格移动但不调整大小
                                             toPatriarch.CreatePicture(toAnchor, pictureIdx);
                                         }
                                     }
