@@ -890,10 +890,6 @@ namespace ClassOperateExcel
 
                                     HSSFWorkbook toWb = new HSSFWorkbook(files);
 
-                                    // The count is taken before a sheet named sSheet may be
-                                    // created, and is used below to reorder the sheets.
-                                    int nTotalCount = toWb.NumberOfSheets;
-
                                     HSSFSheet toSheet = (HSSFSheet)toWb.GetSheet(sSheet);
 
 
@@ -901,6 +897,10 @@ namespace ClassOperateExcel
                                     {
                                         toSheet = (HSSFSheet)toWb.CreateSheet(sSheet);
                                     }
+
+                                    // The count is taken once the sheet named sSheet exists, and
+                                    // is used below to move that sheet to the last position.
+                                    int nTotalCount = toWb.NumberOfSheets;
 
                                     // Values are copied too (true), not only the formatting.
                                     copySheet(toWb, (HSSFSheet)sheet, toSheet, true);
@@ -942,9 +942,9 @@ namespace ClassOperateExcel
                                         }
                                     }
 
-                                    // Moves the sheet named sSheet to the position given by the
-                                    // earlier sheet count.
-                                    toWb.SetSheetOrder(sSheet, nTotalCount);
+                                    // Moves the sheet named sSheet to the last position, where a
+                                    // newly created sheet stands too.
+                                    toWb.SetSheetOrder(sSheet, nTotalCount - 1);
 
 
                                     //关闭文件

@@ -194,6 +194,27 @@ namespace ClassOperateExcel.Tests
         }
 
         [Fact]
+        public void CreateExcelFileNewRunTwiceIntoTheSameSheetReusesIt()
+        {
+            HSSFWorkbook existing = new HSSFWorkbook();
+            existing.CreateSheet("Other").CreateRow(0).CreateCell(0).SetCellValue("kept");
+            Save(existing, "out.xls");
+
+            writer.createExcelFileNew(MakeTemplate(), MakeJobText(), PathOf("out.xls"), "Report", PathOf("flag"));
+            existing = Open(PathOf("out.xls"));
+            existing.CreateSheet("Later");
+            Save(existing, "out.xls");
+            File.WriteAllText(PathOf("flag"), "");
+            writer.createExcelFileNew(MakeTemplate(), MakeJobText(), PathOf("out.xls"), "Report", PathOf("flag"));
+
+            HSSFWorkbook wb = Open(PathOf("out.xls"));
+            Assert.Equal(new[] { "Other", "Later", "Report" }, new[] { wb.GetSheetName(0), wb.GetSheetName(1), wb.GetSheetName(2) });
+            Assert.Equal("kept", Text(wb.GetSheet("Other"), 0, 0));
+            AssertFilled(wb.GetSheet("Report"), PathOf("missing.png"));
+            Assert.False(File.Exists(PathOf("flag")));
+        }
+
+        [Fact]
         public void CopySheetCopiesLayoutStylesAndValues()
         {
             HSSFWorkbook fromWb = new HSSFWorkbook();
