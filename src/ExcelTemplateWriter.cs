@@ -510,7 +510,7 @@ namespace ClassOperateExcel
                     continue;
                 // The target cell is created at the source cell's column, so columns keep their
                 // positions.
-                HSSFCell cellFrom = toRow.CreateCell(cellTo.ColumnIndex, cellTo.CellType) as HSSFCell;
+                HSSFCell cellFrom = toRow.CreateCell(cellTo.ColumnIndex) as HSSFCell;
                 copyCell(wb, cellTo, cellFrom, copyValueFlag);
             }
         }
@@ -548,7 +548,12 @@ namespace ClassOperateExcel
             //复制原有的comment
             if (srcCell.CellComment != null)
             {
-                distCell.CellComment = srcCell.CellComment;
+                // The comment is made again in the target sheet's drawing, at the source anchor.
+                HSSFClientAnchor from = (HSSFClientAnchor)srcCell.CellComment.ClientAnchor;
+                IComment comment = distCell.Sheet.CreateDrawingPatriarch().CreateCellComment(
+                    new HSSFClientAnchor(from.Dx1, from.Dy1, from.Dx2, from.Dy2, from.Col1, from.Row1, from.Col2, from.Row2));
+                comment.String = new HSSFRichTextString(srcCell.CellComment.String.String);
+                distCell.CellComment = comment;
             }
 
             //复制单元格的内容
@@ -614,7 +619,7 @@ namespace ClassOperateExcel
             }
 
             //逐行复制内容和格式
-            for (int i = 0; i < fromSheet.LastRowNum; i++)
+            for (int i = 0; i <= fromSheet.LastRowNum; i++)
             {
                 //复制旧行到新行上
                 HSSFRow fromRow = (HSSFRow)fromSheet.GetRow(i);

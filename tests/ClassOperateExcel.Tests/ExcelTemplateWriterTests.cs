@@ -178,19 +178,20 @@ namespace ClassOperateExcel.Tests
         }
 
         [Fact]
-        public void CreateExcelFileNewCopiesTheFilledSheetIntoAnExistingWorkbook()
+        public void CreateExcelFileNewCopiesTheFilledSheetIntoAnExistingWorkbookWithoutText()
         {
             HSSFWorkbook existing = new HSSFWorkbook();
-            existing.CreateSheet("Other").CreateRow(0).CreateCell(0).SetCellValue("kept");
+            existing.CreateSheet("Other").CreateRow(0).CreateCell(0).SetCellValue(7);
             Save(existing, "out.xls");
 
             writer.createExcelFileNew(MakeTemplate(), MakeJobText(), PathOf("out.xls"), "Report", PathOf("flag"));
 
             HSSFWorkbook wb = Open(PathOf("out.xls"));
             Assert.Equal(2, wb.NumberOfSheets);
-            Assert.Equal("kept", Text(wb.GetSheet("Other"), 0, 0));
+            Assert.Equal(7, wb.GetSheet("Other").GetRow(0).GetCell(0).NumericCellValue);
             Assert.Equal("Report", wb.GetSheetName(1));
             AssertFilled(wb.GetSheet("Report"), PathOf("missing.png"));
+            Assert.Equal("Footer", Text(wb.GetSheet("Report"), 5, 0));
         }
 
         [Fact]
@@ -215,7 +216,7 @@ namespace ClassOperateExcel.Tests
         }
 
         [Fact]
-        public void CopySheetCopiesLayoutStylesAndValues()
+        public void CopySheetCopiesEveryRowLayoutStylesAndCommentsAndValuesOnlyWhenAsked()
         {
             HSSFWorkbook fromWb = new HSSFWorkbook();
             ISheet from = fromWb.CreateSheet("From");
@@ -228,6 +229,9 @@ namespace ClassOperateExcel.Tests
             ICellStyle style = fromWb.CreateCellStyle();
             style.BorderLeft = BorderStyle.Dashed;
             first.GetCell(0).CellStyle = style;
+            IComment comment = from.CreateDrawingPatriarch().CreateCellComment(new HSSFClientAnchor(0, 0, 0, 0, 2, 0, 4, 3));
+            comment.String = new HSSFRichTextString("note");
+            first.GetCell(1).CellComment = comment;
             from.SetColumnWidth(1, 5000);
             from.SetColumnHidden(2, true);
             from.AddMergedRegion(new CellRangeAddress(1, 1, 0, 2));
@@ -235,11 +239,12 @@ namespace ClassOperateExcel.Tests
             from.CreateRow(2).ZeroHeight = true;
             from.CreateRow(3).CreateCell(0).SetCellValue("last");
             HSSFWorkbook toWb = new HSSFWorkbook();
-            toWb.CreateSheet("Other").CreateRow(0).CreateCell(0).SetCellValue("other");
 
             writer.copySheet(toWb, (HSSFSheet)from, (HSSFSheet)toWb.CreateSheet("To"), true);
+            writer.copySheet(toWb, (HSSFSheet)from, (HSSFSheet)toWb.CreateSheet("Styles"), false);
 
-            ISheet to = Open(Save(toWb, "copy.xls")).GetSheet("To");
+            HSSFWorkbook copied = Open(Save(toWb, "copy.xls"));
+            ISheet to = copied.GetSheet("To");
             IRow row = to.GetRow(0);
             Assert.Equal(1.5, row.GetCell(0).NumericCellValue);
             Assert.Equal(BorderStyle.Dashed, row.GetCell(0).CellStyle.BorderLeft);
@@ -253,6 +258,12 @@ namespace ClassOperateExcel.Tests
             Assert.Equal("A2:C2", to.GetMergedRegion(0).FormatAsString());
             Assert.Equal(600, to.GetRow(1).Height);
             Assert.True(to.GetRow(2).ZeroHeight);
+            Assert.Equal("last", Text(to, 3, 0));
+            Assert.Equal("note", row.GetCell(1).CellComment.String.String);
+            IRow styled = copied.GetSheet("Styles").GetRow(0);
+            Assert.Equal(0, styled.GetCell(0).NumericCellValue);
+            Assert.Equal(BorderStyle.Dashed, styled.GetCell(0).CellStyle.BorderLeft);
+            Assert.Equal("", styled.GetCell(1).StringCellValue);
         }
     }
 }
