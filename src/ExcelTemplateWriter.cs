@@ -267,7 +267,7 @@ namespace ClassOperateExcel
                             // tableLen is 1-based. Row index tableLen-2 is the style template, and
                             // the new rows go right after it. Example: tableLen=5 and 3 rows use
                             // template index 3 and insert at indexes 4 to 6.
-                            if (tableLen > 0 && tableInsertRow > 0)
+                            if (tableLen > 1 && tableInsertRow > 0)
                             {
                                 IRow rowToCopy2 = sheet.GetRow(tableLen - 2);
                                 MyInsertRow(sheet, tableLen - 1, tableInsertRow, rowToCopy2);
@@ -422,25 +422,29 @@ namespace ClassOperateExcel
                     sr.Close();
                     {
 
-                        //把模板行隐藏
+                        // A table length below 2 names no template row, and nothing is hidden.
+                        if (tableLen > 1)
+                        {
+                            //把模板行隐藏
 
-                        IRow columnRow1 = sheet.GetRow(tableLen - 2);
+                            IRow columnRow1 = sheet.GetRow(tableLen - 2);
 
-                        // Hides the template row above the inserted block, which keeps it in the
-                        // sheet only for its styles.
-                        if (columnRow1 == null)
-                            columnRow1 = sheet.CreateRow(tableLen - 2);
+                            // Hides the template row above the inserted block, which keeps it in
+                            // the sheet only for its styles.
+                            if (columnRow1 == null)
+                                columnRow1 = sheet.CreateRow(tableLen - 2);
 
-                        columnRow1.ZeroHeight = true;
+                            columnRow1.ZeroHeight = true;
 
-                        //把模板行隐藏
+                            //把模板行隐藏
 
-                        IRow columnRow2 = sheet.GetRow(tableLen + tableInsertRow - 1);
+                            IRow columnRow2 = sheet.GetRow(tableLen + tableInsertRow - 1);
 
-                        if (columnRow2 == null)
-                            columnRow2 = sheet.CreateRow(tableLen + tableInsertRow - 1);
+                            if (columnRow2 == null)
+                                columnRow2 = sheet.CreateRow(tableLen + tableInsertRow - 1);
 
-                        columnRow2.ZeroHeight = true;
+                            columnRow2.ZeroHeight = true;
+                        }
 
                         {
 
@@ -538,10 +542,15 @@ namespace ClassOperateExcel
 
         //先进行单元格样式的复制
         {
-            // A new style is created in the target workbook for every cell, so each copied cell
-            // adds one style to that workbook.
-            HSSFCellStyle newstyle = wb.CreateCellStyle() as HSSFCellStyle;
-            copyCellStyle(srcCell.CellStyle as HSSFCellStyle, newstyle);
+            // One style is created in the target workbook for each source style, and cells that
+            // share a style in the source share its copy.
+            HSSFCellStyle newstyle;
+            if (!copiedStyles.TryGetValue(srcCell.CellStyle.Index, out newstyle))
+            {
+                newstyle = wb.CreateCellStyle() as HSSFCellStyle;
+                copyCellStyle(srcCell.CellStyle as HSSFCellStyle, newstyle);
+                copiedStyles.Add(srcCell.CellStyle.Index, newstyle);
+            }
 
             //样式
             distCell.CellStyle = newstyle;
@@ -603,11 +612,18 @@ namespace ClassOperateExcel
         //复制整张表格
         public void copySheet(HSSFWorkbook toWb, HSSFSheet fromSheet, HSSFSheet toSheet, bool copyValueFlag)
         {
+            copiedStyles = new Dictionary<short, HSSFCellStyle>();
+
             //复制合并区域
             mergerRegion(fromSheet, toSheet);
 
             //首先设定好了每一个栏的宽度进行复用
-            for (int j = fromSheet.GetRow(0).PhysicalNumberOfCells, i = 0; i < j; i++)
+            // Every column up to the last cell of the widest row is copied.
+            int nColCount = 0;
+            foreach (IRow row in fromSheet)
+                nColCount = Math.Max(nColCount, row.LastCellNum);
+
+            for (int j = nColCount, i = 0; i < j; i++)
             {
                 //先复制栏
                 bool isColHidden = fromSheet.IsColumnHidden(i);
@@ -711,7 +727,7 @@ namespace ClassOperateExcel
                                 nIndex++;
                             }
 
-                            if (tableLen > 0 && tableInsertRow > 0)
+                            if (tableLen > 1 && tableInsertRow > 0)
                             {
                                 IRow rowToCopy2 = sheet.GetRow(tableLen - 2);
                                 MyInsertRow(sheet, tableLen - 1, tableInsertRow, rowToCopy2);
@@ -863,23 +879,27 @@ namespace ClassOperateExcel
 
                     {
 
-                        //把模板行隐藏
+                        // A table length below 2 names no template row, and nothing is hidden.
+                        if (tableLen > 1)
+                        {
+                            //把模板行隐藏
 
-                        IRow columnRow1 = sheet.GetRow(tableLen - 2);
+                            IRow columnRow1 = sheet.GetRow(tableLen - 2);
 
-                        if (columnRow1 == null)
-                            columnRow1 = sheet.CreateRow(tableLen - 2);
+                            if (columnRow1 == null)
+                                columnRow1 = sheet.CreateRow(tableLen - 2);
 
-                        columnRow1.ZeroHeight = true;
+                            columnRow1.ZeroHeight = true;
 
-                        //把模板行隐藏
+                            //把模板行隐藏
 
-                        IRow columnRow2 = sheet.GetRow(tableLen + tableInsertRow - 1);
+                            IRow columnRow2 = sheet.GetRow(tableLen + tableInsertRow - 1);
 
-                        if (columnRow2 == null)
-                            columnRow2 = sheet.CreateRow(tableLen + tableInsertRow - 1);
+                            if (columnRow2 == null)
+                                columnRow2 = sheet.CreateRow(tableLen + tableInsertRow - 1);
 
-                        columnRow2.ZeroHeight = true;
+                            columnRow2.ZeroHeight = true;
+                        }
 
                         {
 
@@ -954,11 +974,10 @@ namespace ClassOperateExcel
 
                                     //关闭文件
 
-                                    using (FileStream files2 = new System.IO.FileStream(sXls, System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite))
+                                    using (FileStream files2 = new System.IO.FileStream(sXls, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite))
                                     {
 
-                                        // The file is opened without truncation and written from
-                                        // the start.
+                                        // The file is emptied and written from the start.
                                         toWb.Write(files2);
 
                                     }
@@ -995,5 +1014,8 @@ namespace ClassOperateExcel
         }
 
         private string name;
+
+        // The styles copySheet has made in the target workbook, by source style index.
+        private Dictionary<short, HSSFCellStyle> copiedStyles;
     }
 }

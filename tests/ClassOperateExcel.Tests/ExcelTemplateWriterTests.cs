@@ -147,6 +147,10 @@ namespace ClassOperateExcel.Tests
             Assert.Equal((1023 - (anchor.Dx2 - anchor.Dx1)) / 2, anchor.Dx1);
             Assert.Equal("[Merge]", Text(sheet, 2, 2));
             Assert.Equal(0, sheet.NumMergedRegions);
+
+            // Table length 1 names no template row, so no row is inserted or hidden.
+            writer.createExcelFile(MakeTemplate(), MakeText("1,2", "1,2,1,2,Beta"), PathOf("out.xls"));
+            Assert.Equal("Beta", Text(Open(PathOf("out.xls")).GetSheetAt(0), 0, 1));
         }
 
         [Fact]
@@ -175,6 +179,9 @@ namespace ClassOperateExcel.Tests
             Assert.Equal("Report", wb.GetSheetName(0));
             AssertFilled(wb.GetSheetAt(0), PathOf("missing.png"));
             Assert.False(File.Exists(PathOf("flag")));
+
+            writer.createExcelFileNew(MakeTemplate(), MakeText("1,2", "1,2,1,2,Beta"), PathOf("new.xls"), "Report", PathOf("flag"));
+            Assert.Equal("Beta", Text(Open(PathOf("new.xls")).GetSheetAt(0), 0, 1));
         }
 
         [Fact]
@@ -183,6 +190,8 @@ namespace ClassOperateExcel.Tests
             HSSFWorkbook existing = new HSSFWorkbook();
             existing.CreateSheet("Other").CreateRow(0).CreateCell(0).SetCellValue(7);
             Save(existing, "out.xls");
+            // The existing file is longer than the workbook that is written back into it.
+            File.AppendAllText(PathOf("out.xls"), new string('\0', 65536));
 
             writer.createExcelFileNew(MakeTemplate(), MakeJobText(), PathOf("out.xls"), "Report", PathOf("flag"));
 
@@ -192,6 +201,8 @@ namespace ClassOperateExcel.Tests
             Assert.Equal("Report", wb.GetSheetName(1));
             AssertFilled(wb.GetSheet("Report"), PathOf("missing.png"));
             Assert.Equal("Footer", Text(wb.GetSheet("Report"), 5, 0));
+            Assert.Equal(10 * 256, wb.GetSheet("Report").GetColumnWidth(3));
+            Assert.True(new FileInfo(PathOf("out.xls")).Length < 65536);
         }
 
         [Fact]
@@ -238,10 +249,14 @@ namespace ClassOperateExcel.Tests
             from.CreateRow(1).Height = 600;
             from.CreateRow(2).ZeroHeight = true;
             from.CreateRow(3).CreateCell(0).SetCellValue("last");
+            ISheet many = fromWb.CreateSheet("Many");
+            for (int r = 0; r < 4100; r++)
+                many.CreateRow(r).CreateCell(0).SetCellValue(r);
             HSSFWorkbook toWb = new HSSFWorkbook();
 
             writer.copySheet(toWb, (HSSFSheet)from, (HSSFSheet)toWb.CreateSheet("To"), true);
             writer.copySheet(toWb, (HSSFSheet)from, (HSSFSheet)toWb.CreateSheet("Styles"), false);
+            writer.copySheet(toWb, (HSSFSheet)many, (HSSFSheet)toWb.CreateSheet("Many"), true);
 
             HSSFWorkbook copied = Open(Save(toWb, "copy.xls"));
             ISheet to = copied.GetSheet("To");
@@ -264,6 +279,7 @@ namespace ClassOperateExcel.Tests
             Assert.Equal(0, styled.GetCell(0).NumericCellValue);
             Assert.Equal(BorderStyle.Dashed, styled.GetCell(0).CellStyle.BorderLeft);
             Assert.Equal("", styled.GetCell(1).StringCellValue);
+            Assert.Equal(4099, copied.GetSheet("Many").GetRow(4099).GetCell(0).NumericCellValue);
         }
     }
 }
