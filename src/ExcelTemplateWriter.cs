@@ -138,6 +138,7 @@ namespace ClassOperateExcel
 
                     int im_w = im.Width;
                     int im_h = im.Height;
+                    im.Dispose();
 
                     // fw1 is the cell's height-to-width ratio and fw is the picture's. A smaller
                     // fw means a wider picture.
@@ -334,9 +335,8 @@ namespace ClassOperateExcel
                                     //打开对应的图片文件，读入缓存
 
                                     byte[] bytes = System.IO.File.ReadAllBytes(sText);
-                                    // Every picture is registered with the JPEG type, whatever its
-                                    // extension.
-                                    int pictureIdx = t.AddPicture(bytes, PictureType.JPEG);
+                                    // A .png picture is registered as PNG, every other one as JPEG.
+                                    int pictureIdx = t.AddPicture(bytes, sExtName.CompareTo(".png") == 0 ? PictureType.PNG : PictureType.JPEG);
 
                                     sheet = t.GetSheetAt(0);
 
@@ -789,7 +789,7 @@ namespace ClassOperateExcel
                                     //打开对应的图片文件，读入缓存
 
                                     byte[] bytes = System.IO.File.ReadAllBytes(sText);
-                                    int pictureIdx = t.AddPicture(bytes, PictureType.JPEG);
+                                    int pictureIdx = t.AddPicture(bytes, sExtName.CompareTo(".png") == 0 ? PictureType.PNG : PictureType.JPEG);
 
                                     sheet = t.GetSheetAt(0);
 
@@ -936,7 +936,7 @@ namespace ClassOperateExcel
                                     {
                                         String cPath = imagePath[i];
                                         byte[] bytes = System.IO.File.ReadAllBytes(cPath);
-                                        int pictureIdx = toWb.AddPicture(bytes, PictureType.JPEG);
+                                        int pictureIdx = toWb.AddPicture(bytes, System.IO.Path.GetExtension(cPath).ToLower().CompareTo(".png") == 0 ? PictureType.PNG : PictureType.JPEG);
 
                                         // Adding 1 returns to the 1-based numbers CalImagePos
                                         // takes. topCol holds the row and topRow holds the column,
