@@ -500,8 +500,6 @@ namespace ClassOperateExcel
         void copyRow(HSSFWorkbook wb, HSSFRow fromRow, HSSFRow toRow, bool copyValueFlag)
         {
 
-            // The source cell is passed to copyCell as its first cell argument. cellTo holds the
-            // source cell and cellFrom the new target cell.
             toRow.IsHidden = fromRow.IsHidden; //复制行的隐藏属性
 
             toRow.Height = fromRow.Height; //复制行高
@@ -509,13 +507,13 @@ namespace ClassOperateExcel
             //读取每一个新的行中的每一个单元格的内容
             for (int i = fromRow.FirstCellNum; i < fromRow.LastCellNum; i++)
             {
-                HSSFCell cellTo = (HSSFCell)fromRow.GetCell(i);
-                if (cellTo == null)
+                HSSFCell cellFrom = (HSSFCell)fromRow.GetCell(i);
+                if (cellFrom == null)
                     continue;
                 // The target cell is created at the source cell's column, so columns keep their
                 // positions.
-                HSSFCell cellFrom = toRow.CreateCell(cellTo.ColumnIndex) as HSSFCell;
-                copyCell(wb, cellTo, cellFrom, copyValueFlag);
+                HSSFCell cellTo = toRow.CreateCell(cellFrom.ColumnIndex) as HSSFCell;
+                copyCell(wb, cellFrom, cellTo, copyValueFlag);
             }
         }
 
