@@ -663,7 +663,7 @@ namespace ClassOperateExcel
                 List<string> imagePath = new List<string>();
                 List<int> imageTopRow = new List<int>();
                 List<int> imageTopCol = new List<int>();
-                List<int> imageBottomrow = new List<int>();
+                List<int> imageBottomRow = new List<int>();
                 List<int> imageBottomCol = new List<int>();
 
                 //读入 sXLt模板文件
@@ -806,15 +806,11 @@ namespace ClassOperateExcel
                                     anchor.AnchorType = AnchorType.MoveDontResize; //随单元格移动但不调整大小
                                     patriarch.CreatePicture(anchor, pictureIdx);
 
-                                    // The list names differ from their contents: imageTopRow holds
-                                    // the top column and imageTopCol holds the top row. The same
-                                    // pairing is used when the lists are read back, which keeps
-                                    // the positions right.
                                     imagePath.Add(sText);
-                                    imageTopRow.Add(nTcol - 1);
-                                    imageTopCol.Add(nThrow - 1);
-                                    imageBottomrow.Add(nBcol - 1);
-                                    imageBottomCol.Add(nBrow - 1);
+                                    imageTopCol.Add(nTcol - 1);
+                                    imageTopRow.Add(nThrow - 1);
+                                    imageBottomCol.Add(nBcol - 1);
+                                    imageBottomRow.Add(nBrow - 1);
 
                                 }
 
@@ -937,12 +933,11 @@ namespace ClassOperateExcel
                                         int pictureIdx = toWb.AddPicture(bytes, System.IO.Path.GetExtension(cPath).ToLower().CompareTo(".png") == 0 ? PictureType.PNG : PictureType.JPEG);
 
                                         // Adding 1 returns to the 1-based numbers CalImagePos
-                                        // takes. topCol holds the row and topRow holds the column,
-                                        // matching how the lists were filled.
-                                        int topRow = imageTopRow[i] + 1;
+                                        // takes.
                                         int topCol = imageTopCol[i] + 1;
-                                        int bottomrow = imageBottomrow[i] + 1;
+                                        int topRow = imageTopRow[i] + 1;
                                         int bottomCol = imageBottomCol[i] + 1;
+                                        int bottomRow = imageBottomRow[i] + 1;
 
 
                                         //找到excel file相对应的sheet文件
@@ -958,8 +953,8 @@ namespace ClassOperateExcel
                                             int nWidth1 = 0;
                                             int nHeight1 = 0;
 
-                                            CalImagePos(toWb, toSheet, topCol, topRow, cPath, ref nLeft1, ref nTop1, ref nWidth1, ref nHeight1);
-                                            HSSFClientAnchor toAnchor = new HSSFClientAnchor(nLeft1, nTop1, nLeft1 + nWidth1, nTop1 + nHeight1, topRow - 1, topCol - 1, bottomrow - 1, bottomCol - 1);  //前四个参数是坐标点,后四个参数是编辑和显示后的单元格位置
+                                            CalImagePos(toWb, toSheet, topRow, topCol, cPath, ref nLeft1, ref nTop1, ref nWidth1, ref nHeight1);
+                                            HSSFClientAnchor toAnchor = new HSSFClientAnchor(nLeft1, nTop1, nLeft1 + nWidth1, nTop1 + nHeight1, topCol - 1, topRow - 1, bottomCol - 1, bottomRow - 1);  //前四个参数是坐标点,后四个参数是编辑和显示后的单元格位置
                                             toAnchor.AnchorType = AnchorType.MoveDontResize; //随单元格移动但不调整大小
                                             toPatriarch.CreatePicture(toAnchor, pictureIdx);
                                         }
