@@ -44,15 +44,15 @@ namespace ClassOperateExcel
             //将指定行的基本属性复制到插入的行中
             for (int i = nRow; i < nRow + nCount; i++)
             {
-                IRow rowToCopy = null;
+                IRow rowToPaste = null;
                 ICell cellToCopy = null;
                 ICell cellToPaste = null;
 
                 // Rows for which GetRow returns null get no style. Only rows that exist take the
                 // template style.
-                rowToCopy = sheet.GetRow(i);
+                rowToPaste = sheet.GetRow(i);
 
-                if (rowToCopy != null)
+                if (rowToPaste != null)
                 {
                     //逐行复制，逐列设置行样式
                     for (int j = row.FirstCellNum; j < row.LastCellNum; j++)
@@ -64,11 +64,11 @@ namespace ClassOperateExcel
                         // template stay gaps in the new rows.
                         if (cellToCopy != null)
                         {
-                            cellToPaste = rowToCopy.GetCell(j);
+                            cellToPaste = rowToPaste.GetCell(j);
 
                             if (cellToPaste == null)
                             {
-                                cellToPaste = rowToCopy.CreateCell(j);
+                                cellToPaste = rowToPaste.CreateCell(j);
                             }
 
                             // The style object is shared with the template cell, not cloned, so a
