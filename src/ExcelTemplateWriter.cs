@@ -279,7 +279,7 @@ namespace ClassOperateExcel
                             // Item lines read top row, top column, bottom row, bottom column and
                             // text, all 1-based. Text that itself holds a comma is cut at that
                             // comma, because only the fifth field is kept.
-                            int nThrow = 0;
+                            int nTrow = 0;
                             int nTcol = 0;
                             int nBrow = 0;
                             int nBcol = 0;
@@ -291,7 +291,7 @@ namespace ClassOperateExcel
                             {
                                 if (0 == nPos)
                                 {
-                                    nThrow = Convert.ToInt32(item);
+                                    nTrow = Convert.ToInt32(item);
                                 }
 
                                 else if (1 == nPos)
@@ -351,11 +351,11 @@ namespace ClassOperateExcel
                                     int nWidth1 = 0;
                                     int nHeight1 = 0;
 
-                                    CalImagePos(t, sheet, nThrow, nTcol, sText, ref nLeft1, ref nTop1, ref nWidth1, ref nHeight1);
+                                    CalImagePos(t, sheet, nTrow, nTcol, sText, ref nLeft1, ref nTop1, ref nWidth1, ref nHeight1);
                                     // The start cell gets the computed offsets, while the end cell
                                     // comes from the bottom row and column of the line, so the
                                     // picture spans that range.
-                                    HSSFClientAnchor anchor = new HSSFClientAnchor(nLeft1, nTop1, nLeft1 + nWidth1, nTop1 + nHeight1, nTcol - 1, nThrow - 1, nBcol - 1, nBrow - 1);  //前四个参数是坐标点,后四个参数是编辑和显示后的单元格位置
+                                    HSSFClientAnchor anchor = new HSSFClientAnchor(nLeft1, nTop1, nLeft1 + nWidth1, nTop1 + nHeight1, nTcol - 1, nTrow - 1, nBcol - 1, nBrow - 1);  //前四个参数是坐标点,后四个参数是编辑和显示后的单元格位置
                                     anchor.AnchorType = AnchorType.MoveDontResize; //随单元格移动但不调整大小
                                     patriarch.CreatePicture(anchor, pictureIdx);
                                 }
@@ -364,12 +364,12 @@ namespace ClassOperateExcel
                                 {
                                     //图片文件不存在时按文本写入
 
-                                    IRow r = sheet.GetRow(nThrow - 1);
+                                    IRow r = sheet.GetRow(nTrow - 1);
 
                                     // A picture path that does not exist falls back to being
                                     // written as text into the top cell.
                                     if (r == null)
-                                        r = sheet.CreateRow(nThrow - 1);
+                                        r = sheet.CreateRow(nTrow - 1);
 
                                     ICell c = r.GetCell(nTcol - 1);
 
@@ -381,15 +381,15 @@ namespace ClassOperateExcel
                             }
                             else if (sText.CompareTo("[Merge]") == 0 && nMergeCol != 0)
                             {
-                                IRow r = sheet.GetRow(nThrow - 1);
+                                IRow r = sheet.GetRow(nTrow - 1);
 
                                 if (r == null)
-                                    r = sheet.CreateRow(nThrow - 1);
+                                    r = sheet.CreateRow(nTrow - 1);
 
                                 // The merge always starts at column index 1, the second column,
                                 // and ends at nMergeCol-1. The item's own column fields are not
                                 // used. When nMergeCol is 0, "[Merge]" is written as text.
-                                CellRangeAddress tRang = new CellRangeAddress(nThrow - 1, nThrow - 1, 1, nMergeCol - 1);
+                                CellRangeAddress tRang = new CellRangeAddress(nTrow - 1, nTrow - 1, 1, nMergeCol - 1);
 
                                 sheet.AddMergedRegion(tRang);
                             }
@@ -398,10 +398,10 @@ namespace ClassOperateExcel
                             {
                                 //普通文本写入单元格
 
-                                IRow r = sheet.GetRow(nThrow - 1);
+                                IRow r = sheet.GetRow(nTrow - 1);
 
                                 if (r == null)
-                                    r = sheet.CreateRow(nThrow - 1);
+                                    r = sheet.CreateRow(nTrow - 1);
 
                                 ICell c = r.GetCell(nTcol - 1);
 
@@ -733,7 +733,7 @@ namespace ClassOperateExcel
                         }
                         else
                         {
-                            int nThrow = 0;
+                            int nTrow = 0;
                             int nTcol = 0;
                             int nBrow = 0;
                             int nBcol = 0;
@@ -745,7 +745,7 @@ namespace ClassOperateExcel
                             {
                                 if (0 == nPos)
                                 {
-                                    nThrow = Convert.ToInt32(item);
+                                    nTrow = Convert.ToInt32(item);
                                 }
 
                                 else if (1 == nPos)
@@ -801,14 +801,14 @@ namespace ClassOperateExcel
                                     int nWidth1 = 0;
                                     int nHeight1 = 0;
 
-                                    CalImagePos(t, sheet, nThrow, nTcol, sText, ref nLeft1, ref nTop1, ref nWidth1, ref nHeight1);
-                                    HSSFClientAnchor anchor = new HSSFClientAnchor(nLeft1, nTop1, nLeft1 + nWidth1, nTop1 + nHeight1, nTcol - 1, nThrow - 1, nBcol - 1, nBrow - 1);  //前四个参数是坐标点,后四个参数是编辑和显示后的单元格位置
+                                    CalImagePos(t, sheet, nTrow, nTcol, sText, ref nLeft1, ref nTop1, ref nWidth1, ref nHeight1);
+                                    HSSFClientAnchor anchor = new HSSFClientAnchor(nLeft1, nTop1, nLeft1 + nWidth1, nTop1 + nHeight1, nTcol - 1, nTrow - 1, nBcol - 1, nBrow - 1);  //前四个参数是坐标点,后四个参数是编辑和显示后的单元格位置
                                     anchor.AnchorType = AnchorType.MoveDontResize; //随单元格移动但不调整大小
                                     patriarch.CreatePicture(anchor, pictureIdx);
 
                                     imagePath.Add(sText);
                                     imageTopCol.Add(nTcol - 1);
-                                    imageTopRow.Add(nThrow - 1);
+                                    imageTopRow.Add(nTrow - 1);
                                     imageBottomCol.Add(nBcol - 1);
                                     imageBottomRow.Add(nBrow - 1);
 
@@ -818,10 +818,10 @@ namespace ClassOperateExcel
                                 {
                                     //图片文件不存在时按文本写入
 
-                                    IRow r = sheet.GetRow(nThrow - 1);
+                                    IRow r = sheet.GetRow(nTrow - 1);
 
                                     if (r == null)
-                                        r = sheet.CreateRow(nThrow - 1);
+                                        r = sheet.CreateRow(nTrow - 1);
 
                                     ICell c = r.GetCell(nTcol - 1);
 
@@ -833,12 +833,12 @@ namespace ClassOperateExcel
                             }
                             else if (sText.CompareTo("[Merge]") == 0 && nMergeCol != 0)
                             {
-                                IRow r = sheet.GetRow(nThrow - 1);
+                                IRow r = sheet.GetRow(nTrow - 1);
 
                                 if (r == null)
-                                    r = sheet.CreateRow(nThrow - 1);
+                                    r = sheet.CreateRow(nTrow - 1);
 
-                                CellRangeAddress tRang = new CellRangeAddress(nThrow - 1, nThrow - 1, 1, nMergeCol - 1);
+                                CellRangeAddress tRang = new CellRangeAddress(nTrow - 1, nTrow - 1, 1, nMergeCol - 1);
 
                                 sheet.AddMergedRegion(tRang);
                             }
@@ -847,10 +847,10 @@ namespace ClassOperateExcel
                             {
                                 //普通文本写入单元格
 
-                                IRow r = sheet.GetRow(nThrow - 1);
+                                IRow r = sheet.GetRow(nTrow - 1);
 
                                 if (r == null)
-                                    r = sheet.CreateRow(nThrow - 1);
+                                    r = sheet.CreateRow(nTrow - 1);
 
                                 ICell c = r.GetCell(nTcol - 1);
 
