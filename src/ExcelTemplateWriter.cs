@@ -621,7 +621,7 @@ namespace ClassOperateExcel
             foreach (IRow row in fromSheet)
                 nColCount = Math.Max(nColCount, row.LastCellNum);
 
-            for (int j = nColCount, i = 0; i < j; i++)
+            for (int i = 0; i < nColCount; i++)
             {
                 //先复制栏
                 bool isColHidden = fromSheet.IsColumnHidden(i);
